@@ -860,14 +860,15 @@ namespace TextureEdit
 		}
 
 		/// <summary>
-		/// RevertButton handler. It resets only the sliders; flips and rotations already applied to
-		/// texturePreview stay in it. Clearing m_Modified stops the close from saving until
-		/// something else changes.
+		/// RevertButton handler. It reloads texturePreview from the original texture, undoing flips
+		/// and rotations, and resets the sliders. Clearing m_Modified stops the close from saving
+		/// until something else changes.
 		/// </summary>
 		private void button4_Click_1 ( object sender, EventArgs e )
 		{
 			if ( m_Modified )
 			{
+				texturePreview = new Bitmap( originalTexturePath );
 				SetNeutral();
 				m_Modified = false;
 			}

@@ -80,6 +80,15 @@ namespace TextureEdit.Tests
 			return Color.FromArgb( ( int )Math.Round( Math.Min( 255, r ) ), ( int )Math.Round( Math.Min( 255, g ) ), ( int )Math.Round( Math.Min( 255, b ) ) );
 		}
 
+		/// <summary>
+		/// The texture's pixel after one step up of the brightness slider: 0.25 of full scale added.
+		/// </summary>
+		private Color Brightened ( int x, int y )
+		{
+			Color c = texture.GetPixel( x, y );
+			return Clamped( c.R + 63.75f, c.G + 63.75f, c.B + 63.75f );
+		}
+
 		private static float Luminance ( Color c )
 		{
 			return 0.3086f * c.R + 0.6094f * c.G + 0.0820f * c.B;
@@ -159,11 +168,7 @@ namespace TextureEdit.Tests
 		public void ColourSlidersChangeTheSavedPixelsAsTheColourMatrixSays ()
 		{
 			using ( Bitmap saved = Edit( SavePath( "brightness.png" ), Dialog.BrightnessSlideUp, Dialog.OkButton ) )
-				AssertPixels( saved, ( x, y ) =>
-				{
-					Color c = texture.GetPixel( x, y );
-					return Clamped( c.R + 63.75f, c.G + 63.75f, c.B + 63.75f );
-				} );
+				AssertPixels( saved, Brightened );
 
 			using ( Bitmap saved = Edit( SavePath( "saturation.png" ), Dialog.SaturationSlideUp, Dialog.OkButton ) )
 				AssertPixels( saved, ( x, y ) =>
@@ -203,6 +208,14 @@ namespace TextureEdit.Tests
 		public void CancelAfterAChangeWritesNothing ()
 		{
 			Assert.Null( Edit( SavePath( "cancel.png" ), Dialog.XFlipButton, Dialog.CancelButton ) );
+		}
+
+		[Fact]
+		public void RevertRestoresTheOriginalTextureAndSavesNothingUntilTheNextChange ()
+		{
+			using ( Bitmap saved = Edit( SavePath( "revert.png" ), Dialog.XFlipButton, Dialog.RevertButton, Dialog.BrightnessSlideUp, Dialog.OkButton ) )
+				AssertPixels( saved, Brightened );
+			Assert.Null( Edit( SavePath( "reverted.png" ), Dialog.XFlipButton, Dialog.RevertButton, Dialog.OkButton ) );
 		}
 	}
 }
