@@ -447,6 +447,7 @@ namespace TextureEdit
 				string str = args[3];
 				str.Remove(str.Length - 1, 1);
 				helpProvider1.HelpNamespace = str + "\\Zenberel Help.chm";
+				nWorkingDir = helpProvider1.HelpNamespace;
 			}
 			catch
 			{

@@ -217,5 +217,30 @@ namespace TextureEdit.Tests
 				AssertPixels( saved, Brightened );
 			Assert.Null( Edit( SavePath( "reverted.png" ), Dialog.XFlipButton, Dialog.RevertButton, Dialog.OkButton ) );
 		}
+
+		/// <summary>
+		/// Under Mono, Help.ShowHelp starts the program named by MONO_HELP_VIEWER with
+		/// "file::/topic", the file's backslashes turned into slashes.
+		/// </summary>
+		[Fact]
+		public void HelpButtonOpensTheHelpFileOfTheHelpFolderAtTheDialogsTopic ()
+		{
+			string helpFolder = Path.Combine( folder, "help" );
+			string viewer = Path.Combine( folder, "viewer" ), record = Path.Combine( folder, "record" );
+			File.WriteAllText( viewer, "#!/bin/sh\necho \"$1\" > \"$0.txt\" && mv \"$0.txt\" \"" + record + "\"\n" );
+			System.Diagnostics.Process.Start( "chmod", "+x " + viewer ).WaitForExit();
+			using ( Dialog dialog = new Dialog( viewer, texturePath, SavePath( "help.png" ), helpFolder ) )
+			{
+				dialog.Click( Dialog.helpButton );
+				for ( int i = 0; i < 50 && !File.Exists( record ); i++ )
+					System.Threading.Thread.Sleep( 200 );
+				string [ ] recorded = File.ReadAllText( record ).Trim().Split( new[ ] { "::/" }, StringSplitOptions.None );
+				Assert.Equal( helpFolder, Path.GetDirectoryName( recorded[ 0 ] ) );
+				Assert.EndsWith( ".chm", recorded[ 0 ] );
+				Assert.Equal( "html\\TextureEditDialog.htm", recorded[ 1 ] );
+				// Still running: its window still answers.
+				Assert.Equal( "Texture Edit Version 1.1", dialog.Find() );
+			}
+		}
 	}
 }
