@@ -37,6 +37,7 @@ namespace TextureEdit.Tests
 		public void Dispose ()
 		{
 			texture.Dispose();
+			Directory.Delete( folder, true );
 		}
 
 		/// <summary>
