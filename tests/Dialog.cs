@@ -80,7 +80,8 @@ namespace TextureEdit.Tests
 		/// </summary>
 		public void Click ( Point p )
 		{
-			Find();
+			if ( window == null )
+				Find();
 			Xdotool( "mousemove --window " + window + " " + p.X * width / 270 + " " + p.Y * height / 592 + " click 1" );
 			System.Threading.Thread.Sleep( 300 );
 		}
