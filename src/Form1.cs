@@ -439,13 +439,13 @@ namespace TextureEdit
 			helpProvider1.SetHelpKeyword( this, "html\\TextureEditDialog.htm" );
 			helpProvider1.SetHelpString( this, "html\\TextureEditDialog.htm" );
 
-			// An optional fourth argument names the help folder. Without it, the third
-			// space-separated token of args[1], with a trailing quote trimmed, is used instead. If
-			// neither works, help is left unset.
+			// An optional fourth argument names the help folder, its last character (a trailing
+			// quote or separator) trimmed. Without it, the third space-separated token of args[1],
+			// with a trailing quote trimmed, is used instead. If neither works, help is left unset.
 			try
 			{
 				string str = args[3];
-				str.Remove(str.Length - 1, 1);
+				str = str.Remove(str.Length - 1, 1);
 				helpProvider1.HelpNamespace = str + "\\Zenberel Help.chm";
 				nWorkingDir = helpProvider1.HelpNamespace;
 			}
@@ -738,8 +738,9 @@ namespace TextureEdit
 			float [ ][ ] M = MultiplyMatrices( MfloatPosthue, postHue );
 
 			System.Drawing.Imaging.ColorMatrix mat = new System.Drawing.Imaging.ColorMatrix( M );
-			// A new ImageAttributes replaces the old one, so no earlier gamma or matrix setting
-			// carries over.
+			// A new ImageAttributes replaces the old one, which is released, so no earlier gamma or
+			// matrix setting carries over.
+			m_Attributes.Dispose();
 			m_Attributes = new System.Drawing.Imaging.ImageAttributes();
 			// The gamma slider runs 4..80, giving 0.2..4.0; the default of 20 gives gamma 1.0.
 			m_Attributes.SetGamma( GammaSlide.Value * .05F );
@@ -858,6 +859,7 @@ namespace TextureEdit
 				m_Attributes );
 			System.Drawing.Pen blackPen = new Pen( Color.Black, 1 );
 			graph.DrawRectangle( blackPen, rectanglePlaceHolder );
+			blackPen.Dispose();
 		}
 
 		/// <summary>
@@ -930,6 +932,7 @@ namespace TextureEdit
 					texturePreview.Height,
 					GraphicsUnit.Pixel,
 					m_Attributes );
+				graph.Dispose();
 
 				// Create the directory if it does not exist yet.
 				try
@@ -972,10 +975,11 @@ namespace TextureEdit
 
 				// Save the file to the requested path.
 				nBitmap.Save( saveAsPath, format );
+				nBitmap.Dispose();
 			}
 			catch
 			{
-				MessageBox.Show( "Could not save the file", "saveAsPath" );
+				MessageBox.Show( "Could not save the file", saveAsPath );
 			}
 		}
 
@@ -986,7 +990,9 @@ namespace TextureEdit
 
 		private void button1_Click_3 ( object sender, EventArgs e )
 		{
-			Help.ShowHelp( this, nWorkingDir, "html\\TextureEditDialog.htm" );
+			// With help left unset, "?" opens nothing.
+			if ( nWorkingDir != null )
+				Help.ShowHelp( this, nWorkingDir, "html\\TextureEditDialog.htm" );
 		}
 
 		/// <summary>

@@ -221,7 +221,8 @@ namespace TextureEdit.Tests
 
 		/// <summary>
 		/// Under Mono, Help.ShowHelp starts the program named by MONO_HELP_VIEWER with
-		/// "file::/topic", the file's backslashes turned into slashes.
+		/// "file::/topic", the file's backslashes turned into slashes. The help folder's last
+		/// character, here a trailing slash, is trimmed. Without a help folder "?" opens nothing.
 		/// </summary>
 		[Fact]
 		public void HelpButtonOpensTheHelpFileOfTheHelpFolderAtTheDialogsTopic ()
@@ -230,7 +231,7 @@ namespace TextureEdit.Tests
 			string viewer = Path.Combine( folder, "viewer" ), record = Path.Combine( folder, "record" );
 			File.WriteAllText( viewer, "#!/bin/sh\necho \"$1\" > \"$0.txt\" && mv \"$0.txt\" \"" + record + "\"\n" );
 			System.Diagnostics.Process.Start( "chmod", "+x " + viewer ).WaitForExit();
-			using ( Dialog dialog = new Dialog( viewer, texturePath, SavePath( "help.png" ), helpFolder ) )
+			using ( Dialog dialog = new Dialog( viewer, texturePath, SavePath( "help.png" ), helpFolder + "/" ) )
 			{
 				dialog.Click( Dialog.helpButton );
 				for ( int i = 0; i < 50 && !File.Exists( record ); i++ )
@@ -240,6 +241,14 @@ namespace TextureEdit.Tests
 				Assert.EndsWith( ".chm", recorded[ 0 ] );
 				Assert.Equal( "html\\TextureEditDialog.htm", recorded[ 1 ] );
 				// Still running: its window still answers.
+				Assert.Equal( "Texture Edit Version 1.1", dialog.Find() );
+			}
+			File.Delete( record );
+			using ( Dialog dialog = new Dialog( viewer, texturePath, SavePath( "help.png" ) ) )
+			{
+				dialog.Click( Dialog.helpButton );
+				System.Threading.Thread.Sleep( 2000 );
+				Assert.False( File.Exists( record ) );
 				Assert.Equal( "Texture Edit Version 1.1", dialog.Find() );
 			}
 		}
