@@ -871,6 +871,7 @@ namespace TextureEdit
 		{
 			if ( m_Modified )
 			{
+				texturePreview.Dispose();
 				texturePreview = new Bitmap( originalTexturePath );
 				SetNeutral();
 				m_Modified = false;
