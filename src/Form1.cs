@@ -54,8 +54,8 @@ namespace TextureEdit
 		private HelpProvider helpProvider1;
 		private StatusBar statusBar1;
 		private Button helpButton;
-		private Button button1;
-		private Button button2;
+		private Button okButton;
+		private Button cancelButton;
 		private System.ComponentModel.Container components;
 
 		public Form1 ()
@@ -105,8 +105,8 @@ namespace TextureEdit
 			this.helpProvider1 = new System.Windows.Forms.HelpProvider();
 			this.statusBar1 = new System.Windows.Forms.StatusBar();
 			this.helpButton = new System.Windows.Forms.Button();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
+			this.okButton = new System.Windows.Forms.Button();
+			this.cancelButton = new System.Windows.Forms.Button();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.ContrastSlide)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.BrightnessSlide)).BeginInit();
@@ -136,7 +136,7 @@ namespace TextureEdit
 			this.XFlipButton.Size = new System.Drawing.Size(24, 24);
 			this.XFlipButton.TabIndex = 7;
 			this.XFlipButton.UseVisualStyleBackColor = false;
-			this.XFlipButton.Click += new System.EventHandler(this.button1_Click);
+			this.XFlipButton.Click += new System.EventHandler(this.XFlipButton_Click);
 			// 
 			// Rotate90Button
 			// 
@@ -148,7 +148,7 @@ namespace TextureEdit
 			this.Rotate90Button.Size = new System.Drawing.Size(24, 24);
 			this.Rotate90Button.TabIndex = 8;
 			this.Rotate90Button.UseVisualStyleBackColor = false;
-			this.Rotate90Button.Click += new System.EventHandler(this.button2_Click);
+			this.Rotate90Button.Click += new System.EventHandler(this.Rotate90Button_Click);
 			// 
 			// YFlipButton
 			// 
@@ -160,7 +160,7 @@ namespace TextureEdit
 			this.YFlipButton.Size = new System.Drawing.Size(24, 24);
 			this.YFlipButton.TabIndex = 9;
 			this.YFlipButton.UseVisualStyleBackColor = false;
-			this.YFlipButton.Click += new System.EventHandler(this.button3_Click);
+			this.YFlipButton.Click += new System.EventHandler(this.YFlipButton_Click);
 			// 
 			// ContrastSlide
 			// 
@@ -173,7 +173,7 @@ namespace TextureEdit
 			this.ContrastSlide.TabIndex = 10;
 			this.ContrastSlide.TickStyle = System.Windows.Forms.TickStyle.None;
 			this.ContrastSlide.Value = 20;
-			this.ContrastSlide.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+			this.ContrastSlide.Scroll += new System.EventHandler(this.ContrastSlide_Scroll);
 			// 
 			// BrightnessSlide
 			// 
@@ -270,7 +270,7 @@ namespace TextureEdit
 			this.RevertButton.Size = new System.Drawing.Size(24, 24);
 			this.RevertButton.TabIndex = 20;
 			this.RevertButton.UseVisualStyleBackColor = false;
-			this.RevertButton.Click += new System.EventHandler(this.button4_Click_1);
+			this.RevertButton.Click += new System.EventHandler(this.RevertButton_Click);
 			// 
 			// splitter1
 			// 
@@ -299,40 +299,40 @@ namespace TextureEdit
 			this.helpButton.TabIndex = 24;
 			this.helpButton.Text = "?";
 			this.helpButton.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-			this.helpButton.Click += new System.EventHandler(this.button1_Click_3);
+			this.helpButton.Click += new System.EventHandler(this.helpButton_Click);
 			// 
-			// button1
+			// okButton
 			// 
-			this.button1.Font = new System.Drawing.Font("Courier New", 11.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ( (byte)( 0 ) ));
-			this.button1.Image = ( (System.Drawing.Image)( resources.GetObject("button1.Image") ) );
-			this.button1.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
-			this.button1.Location = new System.Drawing.Point(80, 548);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(115, 32);
-			this.button1.TabIndex = 25;
-			this.button1.Text = "Ok";
-			this.button1.UseVisualStyleBackColor = true;
-			this.button1.Click += new System.EventHandler(this.button1_Click_1);
+			this.okButton.Font = new System.Drawing.Font("Courier New", 11.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ( (byte)( 0 ) ));
+			this.okButton.Image = ( (System.Drawing.Image)( resources.GetObject("okButton.Image") ) );
+			this.okButton.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.okButton.Location = new System.Drawing.Point(80, 548);
+			this.okButton.Name = "okButton";
+			this.okButton.Size = new System.Drawing.Size(115, 32);
+			this.okButton.TabIndex = 25;
+			this.okButton.Text = "Ok";
+			this.okButton.UseVisualStyleBackColor = true;
+			this.okButton.Click += new System.EventHandler(this.okButton_Click);
 			// 
-			// button2
+			// cancelButton
 			// 
-			this.button2.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ( (byte)( 0 ) ));
-			this.button2.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
-			this.button2.Location = new System.Drawing.Point(214, 569);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(59, 23);
-			this.button2.TabIndex = 26;
-			this.button2.Text = "Cancel";
-			this.button2.UseVisualStyleBackColor = true;
-			this.button2.Click += new System.EventHandler(this.button2_Click_1);
+			this.cancelButton.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ( (byte)( 0 ) ));
+			this.cancelButton.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.cancelButton.Location = new System.Drawing.Point(214, 569);
+			this.cancelButton.Name = "cancelButton";
+			this.cancelButton.Size = new System.Drawing.Size(59, 23);
+			this.cancelButton.TabIndex = 26;
+			this.cancelButton.Text = "Cancel";
+			this.cancelButton.UseVisualStyleBackColor = true;
+			this.cancelButton.Click += new System.EventHandler(this.cancelButton_Click);
 			// 
 			// Form1
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.BackColor = System.Drawing.SystemColors.ControlLightLight;
 			this.ClientSize = new System.Drawing.Size(270, 592);
-			this.Controls.Add(this.button2);
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.cancelButton);
+			this.Controls.Add(this.okButton);
 			this.Controls.Add(this.helpButton);
 			this.Controls.Add(this.statusBar1);
 			this.Controls.Add(this.splitter1);
@@ -493,15 +493,15 @@ namespace TextureEdit
 			toolTip.SetToolTip( this.SaturationSlide, "Drag the slider to alter the saturation" );
 			toolTip.SetToolTip( this.HueSlide, "Drag the slider to alter the colour/hue" );
 			toolTip.SetToolTip( this.GammaSlide, "Drag the slider to apply gamma to the image" );
-			toolTip.SetToolTip( this.button1, "Save changes to User directory" );
-			toolTip.SetToolTip( this.button2, "Ignore changes, no saving will take place" );
+			toolTip.SetToolTip( this.okButton, "Save changes to User directory" );
+			toolTip.SetToolTip( this.cancelButton, "Ignore changes, no saving will take place" );
 		}
 
 		/// <summary>
 		/// XFlipButton handler. It changes texturePreview in place, so the flip is part of what
 		/// gets saved.
 		/// </summary>
-		private void button1_Click ( object sender, EventArgs e )
+		private void XFlipButton_Click ( object sender, EventArgs e )
 		{
 			texturePreview.RotateFlip( RotateFlipType.RotateNoneFlipX );
 			m_Modified = true;
@@ -511,7 +511,7 @@ namespace TextureEdit
 		/// <summary>
 		/// YFlipButton handler. Rotating 180 degrees and then flipping on X gives a vertical flip.
 		/// </summary>
-		private void button3_Click ( object sender, EventArgs e )
+		private void YFlipButton_Click ( object sender, EventArgs e )
 		{
 			texturePreview.RotateFlip( RotateFlipType.Rotate180FlipX );
 			m_Modified = true;
@@ -522,7 +522,7 @@ namespace TextureEdit
 		/// Rotate90Button handler. For a non-square texture, width and height swap, and the save
 		/// uses the new size.
 		/// </summary>
-		private void button2_Click ( object sender, EventArgs e )
+		private void Rotate90Button_Click ( object sender, EventArgs e )
 		{
 			texturePreview.RotateFlip( RotateFlipType.Rotate90FlipNone );
 			m_Modified = true;
@@ -823,7 +823,7 @@ namespace TextureEdit
 			NotifyView();
 		}
 
-		private void trackBar1_Scroll ( object sender, EventArgs e )
+		private void ContrastSlide_Scroll ( object sender, EventArgs e )
 		{
 			NotifyView();
 		}
@@ -867,7 +867,7 @@ namespace TextureEdit
 		/// and rotations, and resets the sliders. Clearing m_Modified stops the close from saving
 		/// until something else changes.
 		/// </summary>
-		private void button4_Click_1 ( object sender, EventArgs e )
+		private void RevertButton_Click ( object sender, EventArgs e )
 		{
 			if ( m_Modified )
 			{
@@ -989,7 +989,7 @@ namespace TextureEdit
 			CloseFunctionality();
 		}
 
-		private void button1_Click_3 ( object sender, EventArgs e )
+		private void helpButton_Click ( object sender, EventArgs e )
 		{
 			// With help left unset, "?" opens nothing.
 			if ( nWorkingDir != null )
@@ -999,7 +999,7 @@ namespace TextureEdit
 		/// <summary>
 		/// Ok just closes; the save itself happens in Form1_Closing.
 		/// </summary>
-		private void button1_Click_1 ( object sender, EventArgs e )
+		private void okButton_Click ( object sender, EventArgs e )
 		{
 			this.Close();
 			this.Close();
@@ -1009,7 +1009,7 @@ namespace TextureEdit
 		/// Cancel clears m_Modified after resetting the sliders, so the Closing handler returns
 		/// before saving.
 		/// </summary>
-		private void button2_Click_1 ( object sender, EventArgs e )
+		private void cancelButton_Click ( object sender, EventArgs e )
 		{
 			if ( m_Modified )
 			{
