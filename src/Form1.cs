@@ -33,7 +33,7 @@ namespace TextureEdit
 		private System.Drawing.Rectangle rectanglePlaceHolder;
 		private string originalTexturePath;
 		private string saveAsPath;
-		private string nWorkingDir;
+		private string helpFile;
 		private bool initialized;
 		private Button XFlipButton;
 		private Button Rotate90Button;
@@ -447,19 +447,18 @@ namespace TextureEdit
 				string str = args[3];
 				str = str.Remove(str.Length - 1, 1);
 				helpProvider1.HelpNamespace = str + "\\Zenberel Help.chm";
-				nWorkingDir = helpProvider1.HelpNamespace;
+				helpFile = helpProvider1.HelpNamespace;
 			}
 			catch
 			{
 				try
 				{
 					// if the application browse path contains a dir with a space in it, args[1] will no longer work
-					string[] Temp = args[1].Split(' ');
-					string Error = Temp[2].TrimEnd(new char[] { '"' });
-					string Result = Error + @"\Articad Help.chm";
-					nWorkingDir = Result;
+					string[] tokens = args[1].Split(' ');
+					string helpFolder = tokens[2].TrimEnd(new char[] { '"' });
+					helpFile = helpFolder + @"\Articad Help.chm";
 
-					helpProvider1.HelpNamespace = Error + @"\Articad Help.chm";
+					helpProvider1.HelpNamespace = helpFolder + @"\Articad Help.chm";
 				}
 
 				catch
@@ -992,8 +991,8 @@ namespace TextureEdit
 		private void helpButton_Click ( object sender, EventArgs e )
 		{
 			// With help left unset, "?" opens nothing.
-			if ( nWorkingDir != null )
-				Help.ShowHelp( this, nWorkingDir, "html\\TextureEditDialog.htm" );
+			if ( helpFile != null )
+				Help.ShowHelp( this, helpFile, "html\\TextureEditDialog.htm" );
 		}
 
 		/// <summary>
