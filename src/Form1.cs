@@ -565,7 +565,7 @@ namespace TextureEdit
 		/// </summary>
 		private float [ ][ ] RotateColour ( float fAngle, int x, int y )
 		{
-			fAngle *= 3.1415926535f / 180.0f; // convert to radians
+			fAngle *= ( float )Math.PI / 180.0f; // convert to radians
 			float [ ][ ] Mfloaty = new float[ 5 ][ ];
 			int h;
 			for ( h = 0; h < 5; h++ )
@@ -574,7 +574,7 @@ namespace TextureEdit
 				Mfloaty[ h ][ h ] = 1;
 			}
 			Mfloaty[ x ][ x ] = ( float )Math.Cos( fAngle );
-			Mfloaty[ y ][ y ] = ( float )Mfloaty[ x ][ x ];
+			Mfloaty[ y ][ y ] = Mfloaty[ x ][ x ];
 			float sine = ( float )Math.Sin( fAngle );
 			Mfloaty[ y ][ x ] = sine;
 			Mfloaty[ x ][ y ] = -sine;
@@ -603,8 +603,6 @@ namespace TextureEdit
 		/// </summary>
 		private float [ ][ ] MultiplyMatrices ( float [ ][ ] thismatrix, float [ ][ ] matrix )
 		{
-			float [ ][ ] m1 = matrix;
-			float [ ][ ] m2 = thismatrix;
 			float [ ][ ] result = new float[ 5 ][ ];
 
 			for ( int h = 0; h < 5; h++ )
@@ -615,7 +613,7 @@ namespace TextureEdit
 					float x = 0;
 					for ( int i = 0; i < 5; i++ )
 					{
-						x += m2[ h ][ i ] * m1[ i ][ w ];
+						x += thismatrix[ h ][ i ] * matrix[ i ][ w ];
 					}
 
 					result[ h ][ w ] = x;
@@ -664,9 +662,9 @@ namespace TextureEdit
 				// At this point, the "Gray Vector" should be on the blue axis
 				// Skew the blue axis into the red axis so that the "Gray Vector" follows.
 				float [ ] vector = new float[ ]{ lumR, lumG, lumB, 1 };
-				float [ ] Red = TransformVector( Mat2, vector );
-				float gx = Red[ 0 ] / Red[ 2 ];
-				float gy = Red[ 1 ] / Red[ 2 ];
+				float [ ] grayVector = TransformVector( Mat2, vector );
+				float gx = grayVector[ 0 ] / grayVector[ 2 ];
+				float gy = grayVector[ 1 ] / grayVector[ 2 ];
 				float [ ][ ] Bshear = ShearBlue( gx, gy );
 				float [ ][ ] Mpre = MultiplyMatrices( Mat2, Bshear );
 				this.preHue = Mpre;
