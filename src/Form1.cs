@@ -428,7 +428,6 @@ namespace TextureEdit
 				else
 				{
 					Close();
-					Close();
 					return;
 				}
 			}
@@ -936,8 +935,6 @@ namespace TextureEdit
 				try
 				{
 					string path = Path.GetDirectoryName( args[ 2 ] );
-					Directory.Exists( path );
-
 					if ( !Directory.Exists( path ) )
 					{
 						Directory.CreateDirectory( path );
@@ -999,7 +996,6 @@ namespace TextureEdit
 		private void okButton_Click ( object sender, EventArgs e )
 		{
 			this.Close();
-			this.Close();
 		}
 
 		/// <summary>
@@ -1014,7 +1010,6 @@ namespace TextureEdit
 				m_Modified = false;
 			}
 
-			this.Close();
 			this.Close();
 
 			return;
