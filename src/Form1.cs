@@ -7,7 +7,7 @@ using System.IO;
 namespace TextureEdit
 {
 	/// <summary>
-	/// Summary description for Form1.
+	/// The texture edit dialog: flips, turns and colour-adjusts one texture and saves the result.
 	/// </summary>
 	public class Form1 : System.Windows.Forms.Form
 	{
@@ -726,10 +726,10 @@ namespace TextureEdit
 			float [ ][ ] MfloatbrightContrast = MultiplyMatrices( MultiplyMatrices( MfloatContrast, MfloatBrightness ), Mfloatsat );
 
 			InitHue();
-			float [ ][ ] MfloatppreHue = MultiplyMatrices( MfloatbrightContrast, preHue );
+			float [ ][ ] MfloatPreHue = MultiplyMatrices( MfloatbrightContrast, preHue );
 			// The slider runs -45..45, so the hue rotation is -180..+180 degrees; 0 is no change.
 			float [ ][ ] MfloatHueRotate = RotateBlue( HueSlide.Value * 4 );
-			float [ ][ ] MfloatPosthue = MultiplyMatrices( MfloatppreHue, MfloatHueRotate );
+			float [ ][ ] MfloatPosthue = MultiplyMatrices( MfloatPreHue, MfloatHueRotate );
 
 			float [ ][ ] M = MultiplyMatrices( MfloatPosthue, postHue );
 
@@ -752,7 +752,6 @@ namespace TextureEdit
 		private float [ ][ ] Multiply ( float [ ][ ] f1, float [ ][ ] f2 )
 		{
 			float [ ][ ] Mfloaty = new float[ 5 ][ ];
-			// INIT
 			int j;
 			for ( j = 0; j < 5; j++ )
 				Mfloaty[ j ] = new float[ 5 ];
