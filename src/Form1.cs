@@ -457,7 +457,7 @@ namespace TextureEdit
 					string helpFolder = tokens[2].TrimEnd(new char[] { '"' });
 					helpFile = helpFolder + @"\Articad Help.chm";
 
-					helpProvider1.HelpNamespace = helpFolder + @"\Articad Help.chm";
+					helpProvider1.HelpNamespace = helpFile;
 				}
 
 				catch
